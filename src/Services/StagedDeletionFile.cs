@@ -1,0 +1,3 @@
+namespace SoundBoard.Services;
+
+internal sealed record StagedDeletionFile(string OriginalPath, string StagedPath);
