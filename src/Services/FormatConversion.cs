@@ -5,7 +5,7 @@ namespace SoundBoard.Services;
 
 public static class FormatConversion
 {
-    public static ISampleProvider ToTargetFormat(ISampleProvider source, WaveFormat target)
+    public static ISampleProvider ToTargetFormat(this ISampleProvider source, WaveFormat target)
     {
         ISampleProvider provider = source;
         if (provider.WaveFormat.Channels != target.Channels)
