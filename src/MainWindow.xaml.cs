@@ -63,10 +63,7 @@ public partial class MainWindow : Window
             MicMeter.Value = mic;
             OutputMeter.Value = output;
         });
-        _engine.ActiveSoundsChanged += active => Dispatcher.BeginInvoke(() =>
-        {
-            foreach (var item in SelectedProfile.Sounds) item.IsPlaying = active.Contains(item.Id);
-        });
+        _engine.ActiveSoundsChanged += active => Dispatcher.BeginInvoke(() => ShowPlaying(active));
         _devices.DevicesChanged += () => Dispatcher.BeginInvoke(RefreshDeviceLists);
 
         SoundboardVolumeSlider.Value = _config.SoundboardVolume;
@@ -86,7 +83,7 @@ public partial class MainWindow : Window
         }
         ProfileBox.ItemsSource = _config.Profiles;
         _initializing = false;
-        ProfileBox.SelectedValue = _config.Profiles.Any(p => p.Id == _config.SelectedProfileId) ? _config.SelectedProfileId : _config.Profiles[0].Id;
+        ProfileBox.SelectedItem = SelectedProfile;
 
         if (_config.CheckForUpdatesAutomatically)
         {
@@ -146,11 +143,15 @@ public partial class MainWindow : Window
         if (_initializing || ProfileBox.SelectedItem is not SoundProfile profile) return;
         _config.SelectedProfileId = profile.Id;
         SoundTiles.ItemsSource = profile.Sounds;
-        var active = _engine.GetActiveSounds();
-        foreach (var item in profile.Sounds) item.IsPlaying = active.Contains(item.Id);
+        ShowPlaying(_engine.GetActiveSounds());
         foreach (var item in profile.Sounds) _ = LoadSoundAsync(item);
         RegisterHotkeys();
         Save();
+    }
+
+    private void ShowPlaying(IReadOnlyList<string> active)
+    {
+        foreach (var item in SelectedProfile.Sounds) item.IsPlaying = active.Contains(item.Id);
     }
 
     private void NewProfile_Click(object sender, RoutedEventArgs e)
