@@ -177,7 +177,9 @@ public partial class MainWindow : Window
     private void RemoveProfile_Click(object sender, RoutedEventArgs e)
     {
         if (_config.Profiles.Count <= 1) return;
-        _config.Profiles.Remove(SelectedProfile);
+        var profile = SelectedProfile;
+        foreach (var item in profile.Sounds) ForgetSound(item);
+        _config.Profiles.Remove(profile);
         ProfileBox.Items.Refresh();
         ProfileBox.SelectedItem = _config.Profiles[0];
     }
@@ -392,14 +394,20 @@ public partial class MainWindow : Window
     private void DeleteSound_Click(object sender, RoutedEventArgs e)
     {
         if (MenuItemSound(sender) is not SoundItem item) return;
-        _engine.StopSound(item.Id);
+        ForgetSound(item);
         SelectedProfile.Sounds.Remove(item);
-        _loadedSounds.Remove(item.Id);
-        if (item.IsManaged) _configService.DeleteSoundCopy(item.Id);
-        _configService.DeleteIconCopy(item.Id);
         SoundTiles.Items.Refresh();
         RegisterHotkeys();
         Save();
+    }
+
+    /// <summary>Stops a sound that is being removed, drops its decoded copy and deletes its copies in the settings folder.</summary>
+    private void ForgetSound(SoundItem item)
+    {
+        _engine.StopSound(item.Id);
+        _loadedSounds.Remove(item.Id);
+        if (item.IsManaged) _configService.DeleteSoundCopy(item.Id);
+        _configService.DeleteIconCopy(item.Id);
     }
 
     // Devices, volumes and meters
