@@ -70,12 +70,9 @@ public partial class MainWindow : Window
         MicVolumeSlider.Value = _config.MicVolume;
         MuteCheck.IsChecked = _config.IsMicMuted;
         RefreshDeviceLists();
-        _config.MicrophoneDeviceId = MicBox.SelectedValue as string;
-        _config.SpeakerDeviceId = SpeakerBox.SelectedValue as string;
-        _config.DiscordOutputDeviceId = OutputBox.SelectedValue as string;
-        _engine.SetMicDevice(OpenDevice(_config.MicrophoneDeviceId));
-        _engine.SetSpeakerDevice(OpenDevice(_config.SpeakerDeviceId));
-        _engine.SetCableDevice(OpenDevice(_config.DiscordOutputDeviceId));
+        _engine.SetMicDevice(OpenDevice(MicBox.SelectedValue as string));
+        _engine.SetSpeakerDevice(OpenDevice(SpeakerBox.SelectedValue as string));
+        _engine.SetCableDevice(OpenDevice(OutputBox.SelectedValue as string));
 
         if (_config.Profiles.Count == 0)
         {
@@ -414,20 +411,31 @@ public partial class MainWindow : Window
 
     private NAudio.CoreAudioApi.MMDevice? OpenDevice(string? id) => id == null ? null : _devices.OpenDevice(id);
 
+    /// <summary>
+    /// Refills the device boxes, showing the device the user chose while it is present and the fallback while it isn't.
+    /// After start, a box whose shown device changed (unplugged, plugged back in, a new default) is opened in the engine;
+    /// the config keeps the user's choice.
+    /// </summary>
     private void RefreshDeviceLists()
     {
         var wasInitializing = _initializing;
         _initializing = true;
         var snapshot = _devices.GetSnapshot();
-        Fill(MicBox, snapshot.CaptureDevices, _config.MicrophoneDeviceId, snapshot.DefaultCaptureId);
-        Fill(SpeakerBox, snapshot.RenderDevices, _config.SpeakerDeviceId, snapshot.DefaultRenderId);
-        Fill(OutputBox, snapshot.RenderDevices, _config.DiscordOutputDeviceId, snapshot.SuggestedDiscordOutputId);
+        var micChanged = Fill(MicBox, snapshot.CaptureDevices, _config.MicrophoneDeviceId, snapshot.DefaultCaptureId);
+        var speakerChanged = Fill(SpeakerBox, snapshot.RenderDevices, _config.SpeakerDeviceId, snapshot.DefaultRenderId);
+        var outputChanged = Fill(OutputBox, snapshot.RenderDevices, _config.DiscordOutputDeviceId, snapshot.SuggestedDiscordOutputId);
         _initializing = wasInitializing;
+        if (wasInitializing) return;
+        if (micChanged) _engine.SetMicDevice(OpenDevice(MicBox.SelectedValue as string));
+        if (speakerChanged) _engine.SetSpeakerDevice(OpenDevice(SpeakerBox.SelectedValue as string));
+        if (outputChanged) _engine.SetCableDevice(OpenDevice(OutputBox.SelectedValue as string));
 
-        static void Fill(ComboBox box, IReadOnlyList<AudioDeviceInfo> devices, string? chosen, string? fallback)
+        static bool Fill(ComboBox box, IReadOnlyList<AudioDeviceInfo> devices, string? chosen, string? fallback)
         {
+            var shown = box.SelectedValue as string;
             box.ItemsSource = devices;
             box.SelectedValue = devices.Any(d => d.Id == chosen) ? chosen : fallback;
+            return box.SelectedValue as string != shown;
         }
     }
 
