@@ -10,7 +10,7 @@ public sealed class HotkeyBinding
 
 public static class HotkeyFormatter
 {
-	/// <summary>"Ctrl+Alt+Shift+Win+Key" in that order; textWhenNone without a key.</summary>
+	/// <summary>"Ctrl+Alt+Shift+Win+Key" in that order, as SoundItem.HotkeyDisplay writes it; textWhenNone without a key.</summary>
 	public static string Format(Key key, ModifierKeys modifiers, string textWhenNone)
 	{
 		if (key == Key.None)

@@ -155,7 +155,23 @@ namespace SoundBoard.Models
 		}
 
 		[JsonIgnore]
-		public string HotkeyDisplay => HotkeyFormatter.Format(HotkeyKey, HotkeyModifiers, "No hotkey");
+		public string HotkeyDisplay
+		{
+			get
+			{
+				if (!HasHotkey)
+				{
+					return "No hotkey";
+				}
+				List<string> parts = [];
+				if (HotkeyModifiers.HasFlag(ModifierKeys.Control)) parts.Add("Ctrl");
+				if (HotkeyModifiers.HasFlag(ModifierKeys.Alt)) parts.Add("Alt");
+				if (HotkeyModifiers.HasFlag(ModifierKeys.Shift)) parts.Add("Shift");
+				if (HotkeyModifiers.HasFlag(ModifierKeys.Windows)) parts.Add("Win");
+				parts.Add(HotkeyKey.ToString());
+				return string.Join("+", parts);
+			}
+		}
 
 		private bool _isPlaying;
 		[JsonIgnore]
