@@ -70,9 +70,6 @@ public partial class MainWindow : Window
         MicVolumeSlider.Value = _config.MicVolume;
         MuteCheck.IsChecked = _config.IsMicMuted;
         RefreshDeviceLists();
-        _engine.SetMicDevice(OpenDevice(MicBox.SelectedValue as string));
-        _engine.SetSpeakerDevice(OpenDevice(SpeakerBox.SelectedValue as string));
-        _engine.SetCableDevice(OpenDevice(OutputBox.SelectedValue as string));
 
         if (_config.Profiles.Count == 0)
         {
@@ -413,7 +410,7 @@ public partial class MainWindow : Window
 
     /// <summary>
     /// Refills the device boxes, showing the device the user chose while it is present and the fallback while it isn't.
-    /// After start, a box whose shown device changed (unplugged, plugged back in, a new default) is opened in the engine;
+    /// A box whose shown device changed (at start, unplugged, plugged back in, a new default) is opened in the engine;
     /// the config keeps the user's choice.
     /// </summary>
     private void RefreshDeviceLists()
@@ -425,7 +422,6 @@ public partial class MainWindow : Window
         var speakerChanged = Fill(SpeakerBox, snapshot.RenderDevices, _config.SpeakerDeviceId, snapshot.DefaultRenderId);
         var outputChanged = Fill(OutputBox, snapshot.RenderDevices, _config.DiscordOutputDeviceId, snapshot.SuggestedDiscordOutputId);
         _initializing = wasInitializing;
-        if (wasInitializing) return;
         if (micChanged) _engine.SetMicDevice(OpenDevice(MicBox.SelectedValue as string));
         if (speakerChanged) _engine.SetSpeakerDevice(OpenDevice(SpeakerBox.SelectedValue as string));
         if (outputChanged) _engine.SetCableDevice(OpenDevice(OutputBox.SelectedValue as string));
