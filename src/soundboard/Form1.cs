@@ -50,8 +50,8 @@ namespace soundboard
 
         private void Form1_Load(object sender, System.EventArgs e)
         {
-            // This takes the last text typed or set in TextBox1, because TextChanged keeps port in
-            // step with it.
+            // This takes the last name that TextBox1 gave the port, because TextChanged keeps port
+            // in step with it.
             SerialPort1.PortName = port;
             // ReadLine in MySP_DataReceived waits up to 10000 ms, that is 10 seconds, for a full
             // line before it throws a TimeoutException.
@@ -62,8 +62,15 @@ namespace soundboard
         {
             // SerialPort rejects a new PortName while the port is open, so this only takes effect
             // on a closed port.
-            SerialPort1.PortName = TextBox1.Text;
-            port = TextBox1.Text;
+            try
+            {
+                SerialPort1.PortName = TextBox1.Text;
+                port = TextBox1.Text;
+            }
+            catch (System.Exception ex)
+            {
+                // A name typed while the port is open, or an empty box, leaves the port as it was.
+            }
         }
 
         /// <summary>
@@ -84,9 +91,9 @@ namespace soundboard
             finally
             {
                 // Button1 and Button12 sit almost on top of each other in Panel1, so swapping
-                // their visibility turns Connect into Disconnect in one spot.
-                Button1.Visible = false;
-                Button12.Visible = true;
+                // their visibility turns Connect into Disconnect in one spot once the port is open.
+                Button1.Visible = !SerialPort1.IsOpen;
+                Button12.Visible = SerialPort1.IsOpen;
             }
         }
 
@@ -205,12 +212,20 @@ namespace soundboard
         {
             string line;
             int Ausgang = 0;
-            // This blocks until the NewLine sequence arrives, so the box must end each number with
-            // one.
-            line = SerialPort1.ReadLine();
-            // Conversion.Int drops the fractional part, so "7.9" becomes 7. Text that is not
-            // numeric throws out of this handler.
-            Ausgang = Microsoft.VisualBasic.CompilerServices.Conversions.ToInteger(Conversion.Int((object)line));
+            try
+            {
+                // This blocks until the NewLine sequence arrives, so the box must end each number
+                // with one.
+                line = SerialPort1.ReadLine();
+                // Conversion.Int drops the fractional part, so "7.9" becomes 7.
+                Ausgang = Microsoft.VisualBasic.CompilerServices.Conversions.ToInteger(Conversion.Int((object)line));
+            }
+            catch (System.Exception ex)
+            {
+                // A line that does not arrive within ReadTimeout, or that is not a number, plays
+                // nothing.
+                return;
+            }
             // Only values 1 to 10 play a sound. Any other number is read and ignored.
             if (Ausgang == 1)
             {
