@@ -42,7 +42,8 @@ public class TrayIconService : IDisposable
             throw new FileNotFoundException($"Tray icon resource not found: {packUri}");
         }
 
-        return new Icon(resource.Stream);
+        using var stream = resource.Stream;
+        return new Icon(stream);
     }
 
     public void ShowBalloon(string title, string text)
