@@ -27,7 +27,7 @@ public class Form1Tests
         {
             app.Do(() => app.Form.TextBox1.Text = "/dev/no-arduino");
             Assert.Equal("/dev/no-arduino", app.Do(() => app.Form.SerialPort1.PortName));
-            // An emptied box leaves the port, and the name the box below gives, as they were.
+            // Emptying the port box leaves the port, and the name in the message below, as they were.
             app.Do(() => app.Form.TextBox1.Text = "");
             Assert.Equal("/dev/no-arduino", app.Do(() => app.Form.SerialPort1.PortName));
 
