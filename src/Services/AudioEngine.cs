@@ -68,8 +68,8 @@ namespace SoundBoard.Services
             _headphoneMixer = new MixingSampleProvider(MixFormat) { ReadFully = true };
             _headphoneMixer.AddMixerInput(_soundboardVolumeHeadphones);
 
-            _cableLimiter = new SafetyLimiterSampleProvider(_cableMixer, 0.94f);
-            _headphoneLimiter = new SafetyLimiterSampleProvider(_headphoneMixer, 0.94f);
+            _cableLimiter = new SafetyLimiterSampleProvider(_cableMixer, SafetyLimiterSampleProvider.DefaultCeiling);
+            _headphoneLimiter = new SafetyLimiterSampleProvider(_headphoneMixer, SafetyLimiterSampleProvider.DefaultCeiling);
             _cableLimiter.ReadingAvailable += reading => OutputSafetyChanged?.Invoke(reading);
 
             _cableMeter = new MeteringSampleProvider(_cableLimiter, MixFormat.SampleRate / LatencyMs);
@@ -236,14 +236,14 @@ namespace SoundBoard.Services
                     playback.CableInput = CreatePlaybackInput(
                         sound,
                         soundItem,
-                        () => System.Threading.ThreadPool.QueueUserWorkItem(_ => OnPlaybackInputCompleted(soundId, playback)));
+                        () => ThreadPool.QueueUserWorkItem(_ => OnPlaybackInputCompleted(soundId, playback)));
                 }
                 if (_headphoneOut != null)
                 {
                     playback.HeadphoneInput = CreatePlaybackInput(
                         sound,
                         soundItem,
-                        () => System.Threading.ThreadPool.QueueUserWorkItem(_ => OnPlaybackInputCompleted(soundId, playback)));
+                        () => ThreadPool.QueueUserWorkItem(_ => OnPlaybackInputCompleted(soundId, playback)));
                 }
                 if (playback.CableInput == null && playback.HeadphoneInput == null)
                 {
@@ -367,7 +367,7 @@ namespace SoundBoard.Services
 
         private WasapiOut CreateOutput(MMDevice device, ISampleProvider source)
         {
-            var output = new WasapiOut(device, NAudio.CoreAudioApi.AudioClientShareMode.Shared, true, LatencyMs);
+            var output = new WasapiOut(device, AudioClientShareMode.Shared, true, LatencyMs);
             output.Init(PrepareForDevice(source, device));
             return output;
         }
@@ -445,7 +445,7 @@ namespace SoundBoard.Services
 
         private void OnPlaybackInputCompleted(string soundId, PlaybackInstance playback)
         {
-            if (System.Threading.Interlocked.Decrement(ref playback.PendingInputs) != 0) return;
+            if (Interlocked.Decrement(ref playback.PendingInputs) != 0) return;
             CompletePlayback(soundId, playback);
         }
 
