@@ -67,7 +67,7 @@ namespace soundboard
                 SerialPort1.PortName = TextBox1.Text;
                 port = TextBox1.Text;
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
                 // A name typed while the port is open, or an empty box, leaves the port as it was.
             }
@@ -83,7 +83,7 @@ namespace soundboard
             {
                 SerialPort1.Open();
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
                 MessageBox.Show("Could not connect to Arduino on Port " + port + "!", "No Arduino found!", MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
                 connected = false;
@@ -218,9 +218,9 @@ namespace soundboard
                 // with one.
                 line = SerialPort1.ReadLine();
                 // Conversion.Int drops the fractional part, so "7.9" becomes 7.
-                Ausgang = Microsoft.VisualBasic.CompilerServices.Conversions.ToInteger(Conversion.Int((object)line));
+                Ausgang = Microsoft.VisualBasic.CompilerServices.Conversions.ToInteger(Conversion.Int(line));
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
                 // A line that does not arrive within ReadTimeout, or that is not a number, plays
                 // nothing.
@@ -235,7 +235,7 @@ namespace soundboard
                     // still playing, so one trigger cuts off the one before it.
                     My.MyProject.Computer.Audio.Play(sound1, AudioPlayMode.Background);
                 }
-                catch (System.Exception ex)
+                catch (System.Exception)
                 {
                     // Any exception from Play lands here, including a missing or unreadable file.
                     Interaction.MsgBox("Soundfile '1' nicht gefunden!", MsgBoxStyle.OkOnly);
@@ -248,7 +248,7 @@ namespace soundboard
                 {
                     My.MyProject.Computer.Audio.Play(sound2, AudioPlayMode.Background);
                 }
-                catch (System.Exception ex)
+                catch (System.Exception)
                 {
                     Interaction.MsgBox("Soundfile '2' nicht gefunden!", MsgBoxStyle.OkOnly);
                 }
@@ -260,7 +260,7 @@ namespace soundboard
                 {
                     My.MyProject.Computer.Audio.Play(sound3, AudioPlayMode.Background);
                 }
-                catch (System.Exception ex)
+                catch (System.Exception)
                 {
                     Interaction.MsgBox("Soundfile '3' nicht gefunden!", MsgBoxStyle.OkOnly);
                 }
@@ -272,7 +272,7 @@ namespace soundboard
                 {
                     My.MyProject.Computer.Audio.Play(sound4, AudioPlayMode.Background);
                 }
-                catch (System.Exception ex)
+                catch (System.Exception)
                 {
                     Interaction.MsgBox("Soundfile '4' nicht gefunden!", MsgBoxStyle.OkOnly);
                 }
@@ -284,7 +284,7 @@ namespace soundboard
                 {
                     My.MyProject.Computer.Audio.Play(sound5, AudioPlayMode.Background);
                 }
-                catch (System.Exception ex)
+                catch (System.Exception)
                 {
                     Interaction.MsgBox("Soundfile '5' nicht gefunden!", MsgBoxStyle.OkOnly);
                 }
@@ -296,7 +296,7 @@ namespace soundboard
                 {
                     My.MyProject.Computer.Audio.Play(sound6, AudioPlayMode.Background);
                 }
-                catch (System.Exception ex)
+                catch (System.Exception)
                 {
                     Interaction.MsgBox("Soundfile '6' nicht gefunden!", MsgBoxStyle.OkOnly);
                 }
@@ -308,7 +308,7 @@ namespace soundboard
                 {
                     My.MyProject.Computer.Audio.Play(sound7, AudioPlayMode.Background);
                 }
-                catch (System.Exception ex)
+                catch (System.Exception)
                 {
                     Interaction.MsgBox("Soundfile '7' nicht gefunden!", MsgBoxStyle.OkOnly);
                 }
@@ -320,7 +320,7 @@ namespace soundboard
                 {
                     My.MyProject.Computer.Audio.Play(sound8, AudioPlayMode.Background);
                 }
-                catch (System.Exception ex)
+                catch (System.Exception)
                 {
                     Interaction.MsgBox("Soundfile '8' nicht gefunden!", MsgBoxStyle.OkOnly);
                 }
@@ -332,7 +332,7 @@ namespace soundboard
                 {
                     My.MyProject.Computer.Audio.Play(sound9, AudioPlayMode.Background);
                 }
-                catch (System.Exception ex)
+                catch (System.Exception)
                 {
                     Interaction.MsgBox("Soundfile '9' nicht gefunden!", MsgBoxStyle.OkOnly);
                 }
@@ -344,7 +344,7 @@ namespace soundboard
                 {
                     My.MyProject.Computer.Audio.Play(sound10, AudioPlayMode.Background);
                 }
-                catch (System.Exception ex)
+                catch (System.Exception)
                 {
                     Interaction.MsgBox("Soundfile '10' nicht gefunden!", MsgBoxStyle.OkOnly);
                 }
@@ -361,7 +361,7 @@ namespace soundboard
             {
                 SerialPort1.Close();
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
                 Interaction.MsgBox("Could not close connection on " + port + "!", MsgBoxStyle.OkOnly);
             }
