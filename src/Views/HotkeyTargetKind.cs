@@ -1,9 +1,3 @@
-using System.Windows;
-using System.Windows.Media;
-using SoundBoard.Services;
-using MediaColor = System.Windows.Media.Color;
-using MediaColorConverter = System.Windows.Media.ColorConverter;
-
 namespace SoundBoard.Views;
 
 public enum HotkeyTargetKind
