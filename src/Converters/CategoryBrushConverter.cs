@@ -14,7 +14,7 @@ public sealed class CategoryBrushConverter : IValueConverter
         Create("#00A8FC"), Create("#F0B232"), Create("#9B59B6"), Create("#1ABC9C"),
     };
 
-    public object Convert(object value, System.Type targetType, object parameter, CultureInfo culture)
+    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
         if (value is not string s || string.IsNullOrWhiteSpace(s)) return Palette[0];
         int h = 17;
@@ -22,8 +22,8 @@ public sealed class CategoryBrushConverter : IValueConverter
         return Palette[(h & int.MaxValue) % Palette.Length];
     }
 
-    public object ConvertBack(object value, System.Type targetType, object parameter, CultureInfo culture)
-        => throw new System.NotSupportedException();
+    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        => throw new NotSupportedException();
 
     private static Brush Create(string color)
     {

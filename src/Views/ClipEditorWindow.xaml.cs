@@ -126,16 +126,16 @@ public partial class ClipEditorWindow : Window
             var centerY = height / 2;
             // Draws one closed, filled figure. The top edge runs left to right above the centre
             // line, and the bottom edge mirrors it right to left below.
-            context.BeginFigure(new System.Windows.Point(0, centerY), true, true);
+            context.BeginFigure(new Point(0, centerY), true, true);
             for (var index = 0; index < peaks.Length; index++)
             {
                 var x = index / (double)(peaks.Length - 1) * width;
-                context.LineTo(new System.Windows.Point(x, centerY - peaks[index] * centerY), true, false);
+                context.LineTo(new Point(x, centerY - peaks[index] * centerY), true, false);
             }
             for (var index = peaks.Length - 1; index >= 0; index--)
             {
                 var x = index / (double)(peaks.Length - 1) * width;
-                context.LineTo(new System.Windows.Point(x, centerY + peaks[index] * centerY), true, false);
+                context.LineTo(new Point(x, centerY + peaks[index] * centerY), true, false);
             }
         }
         // Freezing makes the geometry read-only, which lets WPF render it without tracking

@@ -25,13 +25,13 @@ namespace SoundBoard.Views
             VolumeSlider.Value = initialVolume;
             // Set here because ValueChanged does not fire when the value is unchanged, as with an
             // initial volume of 0.
-            PercentLabel.Text = $"{(int)System.Math.Round(initialVolume * 100)}%";
+            PercentLabel.Text = $"{(int)Math.Round(initialVolume * 100)}%";
         }
 
         private void VolumeSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             // The slider runs from 0 to 1, so 0.456 shows as 46%.
-            PercentLabel.Text = $"{(int)System.Math.Round(e.NewValue * 100)}%";
+            PercentLabel.Text = $"{(int)Math.Round(e.NewValue * 100)}%";
         }
 
         private void Save_Click(object sender, RoutedEventArgs e)
